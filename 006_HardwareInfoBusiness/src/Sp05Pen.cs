@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using Cvte.IO;
 using HardwareInfo.Utils;
+using ForegroundWindow = HardwareInfo.Utils.PickUpTopWin.ForegroundWindow;
 
 namespace HardwareInfo.Business
 {

@@ -9,6 +9,7 @@ using Cvte.IO;
 using Cvte.Windows;
 using HardwareInfo.Business.Common;
 using HardwareInfo.Utils;
+using ForegroundWindow = HardwareInfo.Utils.PickUpTopWin.ForegroundWindow;
 
 namespace HardwareInfo.Business
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Timers;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 using Cvte.IO;
 using SOLLEVO.MDA.Communication.MdaMessage;
 using SOLLEVO.MDA.Communication.Utils;

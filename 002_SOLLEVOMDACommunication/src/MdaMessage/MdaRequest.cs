@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 namespace SOLLEVO.MDA.Communication.MdaMessage

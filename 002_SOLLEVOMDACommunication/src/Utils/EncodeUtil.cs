@@ -1,5 +1,5 @@
 using System.Text;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 
 namespace SOLLEVO.MDA.Communication.Utils
 {

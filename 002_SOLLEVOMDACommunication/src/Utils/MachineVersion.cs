@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 
 namespace SOLLEVO.MDA.Communication.Utils
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 using SOLLEVO.MDA.Communication.MdaClient;
 using SOLLEVO.MDA.Communication.MdaMessage;
 

@@ -1,5 +1,5 @@
 using System;
-using Cvte.Diagnostics.Annotations;
+using JetBrains.Annotations;
 using SOLLEVO.MDA.Communication.MdaMessage;
 
 namespace SOLLEVO.MDA.Communication.Utils

@@ -14,6 +14,7 @@ using HardwareInfo.Business.AppConfig;
 using HardwareInfo.Business;
 using System.Windows.Forms;
 using HardwareInfo.Utils.PickUpTopWin;
+using WindowUtil = HardwareInfo.Utils.PickUpTopWin.WindowUtil;
 
 namespace HardwareInfo.UI.PickUpPenUI
 {

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Sytazo.IO;
+using Cvte.IO;
 
 using HardwareInfo.Api.Interface;
 using Button = System.Windows.Controls.Button;

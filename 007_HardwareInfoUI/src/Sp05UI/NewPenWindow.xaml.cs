@@ -1,9 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Sytazo.Composition;
+using Cvte.Composition;
+using Container = Cvte.Composition.Container;
 using HardwareInfo.Api.Interface;
-using HardwareInfo.Api.Service;
+using static HardwareInfo.Api.Service;
 namespace HardwareInfo.UI.Sp05UI
 {
     public partial class NewPenWindow : ISp05TipWindow

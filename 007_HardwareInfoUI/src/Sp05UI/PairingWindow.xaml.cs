@@ -1,8 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Sytazo.IO;
-using HardwareInfo.Api.Service;
+using Cvte.IO;
+using static HardwareInfo.Api.Service;
 using Image = System.Windows.Controls.Image;
 using Button = System.Windows.Controls.Button;
 using Application = System.Windows.Application;

@@ -6,9 +6,8 @@ using System.Windows.Controls;
 using Cvte.IO;
 using HardwareInfo.Api;
 using HardwareInfo.Api.Interface;
-using HardwareInfo.Api.Service;
+using static HardwareInfo.Api.Service;
 using HardwareInfo.Business;
-using HardwareInfo.Utils.EnumInfo;
 using Timer = System.Timers.Timer;
 
 namespace HardwareInfo.UI.Sp05UI

@@ -1,4 +1,4 @@
-using Sytazo.Windows.Threading;
+using Cvte.Windows.Threading;
 using System.Windows;
 using HardwareInfo.Api.Interface;
 using AppUtility;

@@ -10,9 +10,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Cvte.Windows.Localization;
 using Cvte.Windows.Threading;
-using HardwareInfo.Api.Service;
+using static HardwareInfo.Api.Service;
 using HardwareInfo.UI.Module;
 using SOLLEVO.InfoCollection;
+using Info = SOLLEVO.InfoCollection.Info;
 using Microsoft.Win32;
 
 namespace HardwareInfo.UI.Sp06UI

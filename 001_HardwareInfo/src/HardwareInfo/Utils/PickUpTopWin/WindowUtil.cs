@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Interop;
+using HardwareInfo.Win32;
 
 namespace HardwareInfo.Utils.PickUpTopWin
 {
