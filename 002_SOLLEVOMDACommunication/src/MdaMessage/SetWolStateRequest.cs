@@ -5,7 +5,7 @@ namespace SOLLEVO.MDA.Communication.MdaMessage
     /// </summary>
     public class SetWolStateRequest : MdaRequest
     {
-        public SetWolStateRequest(bool isWolState) : base("RemoteWakeUpMdaService", "GetWolState", isWolState)
+        public SetWolStateRequest(bool isWolState) : base("RemoteWakeUpMdaService", "SetWolState", isWolState)
         {
         }
     }
