@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using HID;
 using HardwareInfo.Api;
 using System.Management;
-using Sytazo.Core.cc.File;
 
 namespace HardwareInfo.Business.Sp20_
 {
@@ -99,5 +98,125 @@ namespace HardwareInfo.Business.Sp20_
     {
         internal Int32 cbSize;
         internal Int16 devicePath;
+    }
+}
+
+namespace HardwareInfo.Business.Sp20_
+{
+    using System.Linq;
+    using System.Threading;
+    using AppUtility;
+    using Cvte.IO;
+    using HardwareInfo.Business.Consts;
+    using HardwareInfo.Business.Manager;
+
+    /// <summary>
+    /// SP20 笔槽：拿起、放回笔的报文首字节为 PickPenType 码
+    /// </summary>
+    public class Sp20Device
+    {
+        public const ushort VendorId = 0x1FF7;
+        public const ushort ProductId = 0x0F43;
+        public const string PidVid = "VID_1FF7&PID_0F43";
+        private readonly object _lock = new object();
+        private Timer _watchTimer;
+        private HidDevice _device;
+
+        public Sp20Device()
+        {
+            ReportReceived += OnReportReceived;
+        }
+
+        public event HidReportReceived ReportReceived;
+
+        public void Start()
+        {
+            _watchTimer = new Timer(_ => Watch(), null, 0, 1000);
+        }
+
+        public void Stop()
+        {
+            _watchTimer?.Dispose();
+            Detach();
+        }
+
+        /// <summary>
+        /// 检查笔槽的插拔
+        /// </summary>
+        private void Watch()
+        {
+            lock (_lock)
+            {
+                if (_device != null && !_device.IsConnected)
+                {
+                    Detach();
+                }
+
+                if (_device != null)
+                {
+                    return;
+                }
+
+                _device = HidDevices.Enumerate(VendorId, ProductId).FirstOrDefault();
+                if (_device == null)
+                {
+                    return;
+                }
+
+                _device.ReportReceived += Device_ReportReceived;
+                _device.Open();
+                GlobalManager.AddSmartPenReceiverByTag(_device.DeviceId, PidVid);
+                Log.Info($"SP20 笔槽 {_device.DeviceId} 接入");
+                Cvte.Composition.Container.Current.Get<Cvte.EventAggregator>()?.Publish("HidChanged");
+            }
+        }
+
+        private void Detach()
+        {
+            lock (_lock)
+            {
+                if (_device == null)
+                {
+                    return;
+                }
+
+                _device.ReportReceived -= Device_ReportReceived;
+                _device.Close();
+                GlobalManager.RemoveSmartPenReceiverByTag(_device.DeviceId);
+                Log.Info($"SP20 笔槽 {_device.DeviceId} 拔出");
+                _device = null;
+                Cvte.Composition.Container.Current.Get<Cvte.EventAggregator>()?.Publish("HidChanged");
+            }
+        }
+
+        private void Device_ReportReceived(object sender, HidReport e)
+        {
+            ReportReceived?.Invoke(this, e);
+        }
+
+        private void OnReportReceived(object sender, HidReport e)
+        {
+            if (e.Data.Length == 0)
+            {
+                return;
+            }
+
+            var uiProvider = Service.UIProvider;
+            switch ((PickPenType)e.Data[0])
+            {
+                case PickPenType.PickUpPenLeft:
+                    uiProvider.ShowPenPickedUpWindow(1);
+                    break;
+                case PickPenType.PickUpPenRight:
+                    uiProvider.ShowPenPickedUpWindow(2);
+                    break;
+                case PickPenType.ReplacePen:
+                    uiProvider.ClosePenPickedUpWindow(WindowCloseWay.Place);
+                    break;
+                default:
+                    Log.Info($"未处理的 SP20 报文：{e.Data[0]}");
+                    break;
+            }
+        }
     }
 }
