@@ -16,12 +16,19 @@ namespace Cvte.Composition
 
         public void Register<T>(T instance) => _instances[typeof(T)] = instance;
 
+        /// <summary>Registers one shared instance, made by the factory on first use.</summary>
+        public void Register<T>(Func<T> factory) => _instances[typeof(T)] = new Lazy<T>(factory);
+
         /// <summary>The registered instance, or the default when nothing is registered for T.</summary>
-        public T Get<T>() => _instances.TryGetValue(typeof(T), out var instance) ? (T)instance : default(T);
+        public T Get<T>()
+        {
+            if (!_instances.TryGetValue(typeof(T), out var instance)) return default(T);
+            return instance is Lazy<T> lazy ? lazy.Value : (T)instance;
+        }
 
         public void InitializeModules(params Assembly[] assemblies)
         {
-            var modules = assemblies.SelectMany(a => a.GetTypes())
+            var modules = assemblies.SelectMany(LoadableTypes)
                 .Where(t => typeof(IModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ModuleAttribute>() != null);
             foreach (var type in modules)
             {
@@ -29,6 +36,19 @@ namespace Cvte.Composition
                 {
                     ((IModule)Activator.CreateInstance(type)).Initialize();
                 }
+            }
+        }
+
+        /// <summary>The types of the assembly that can be loaded here.</summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
             }
         }
     }

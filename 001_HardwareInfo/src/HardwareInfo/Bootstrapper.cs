@@ -32,7 +32,8 @@ namespace HardwareInfo
             Log.Current = new Logger(new LogInitInfo { IsUseConsoleLog = true, LogFolder = appPath.LogFolder });
             container.Register<IAppPath>(appPath);
             container.Register<IConfig>(new Config(appPath.AppConfig));
-            container.Register<IAppLife>(new AppLife());
+            // Made on first use: AppLife's Exit event is a WPF type, so registering stays free of WPF.
+            container.Register<IAppLife>(() => new AppLife());
             container.Register<IStartArgsParser>(new StartArgsParser());
             container.Register(new EventAggregator());
             _sp05Monitor = new Sp05ReceiverMonitor();
