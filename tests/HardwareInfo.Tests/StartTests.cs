@@ -64,6 +64,8 @@ namespace HardwareInfo.Tests
 
                 appPath.ClearTempFolder();
 
+                // The constructor's own cleanup may still be running beside this one.
+                Sandbox.Until(() => Directory.GetFileSystemEntries(temp).Length == 1);
                 Assert.Equal(new[] { appPath.TempFolder }, Directory.GetFileSystemEntries(temp));
             }
         }
