@@ -55,13 +55,14 @@ namespace HardwareInfo.Tests
                     Assert.Equal("HidChanged", Sandbox.Next(published));
                     Assert.Contains("\"Id\":\"KMSWand Mic 1\",\"PidVid\":\"VID_0610&PID_1000\"", GlobalManager.GetHidList().Item2);
 
+                    // A reply later than 2 s makes the recognizer start the recording again, which sends the utterance again.
                     var results = new List<Tuple<string, int, string>>();
-                    while (recognized.TryTake(out var result, results.Any(r => r.Item2 == 1) ? 500 : 8000)) results.Add(result);
-                    Assert.Equal(new[] { "packet -5", "packet 1", "packet 2", "packet 3", "packet 4" },
-                        results.Select(r => r.Item1.Split(':')[0]).OrderBy(t => t, StringComparer.Ordinal));
+                    Func<IEnumerable<string>> packets = () => results.Select(r => r.Item1.Split(':')[0]).Distinct().OrderBy(t => t, StringComparer.Ordinal);
+                    while (packets().Count() < 5 && recognized.TryTake(out var result, 10000)) results.Add(result);
+                    Assert.Equal(new[] { "packet -5", "packet 1", "packet 2", "packet 3", "packet 4" }, packets());
                     Assert.All(results, r => Assert.Equal(Wand, r.Item3));
-                    Assert.Equal(1, results.Single(r => r.Item1.StartsWith("packet -5: ")).Item2);
-                    Assert.Equal(4, results.Count(r => r.Item2 == 0 && r.Item1.EndsWith(" bytes")));
+                    Assert.All(results, r => Assert.Equal(r.Item1.StartsWith("packet -5: ") ? 1 : 0, r.Item2));
+                    Assert.All(results.Where(r => r.Item2 == 0), r => Assert.EndsWith(" bytes", r.Item1));
                     Assert.Empty(keys);
 
                     File.AppendAllText(keyFeed, "up F24\n");
@@ -102,8 +103,7 @@ namespace HardwareInfo.Tests
                 {
                     recognizer.Start();
                     Assert.True(lost.WaitOne(8000));
-                    Thread.Sleep(200);
-                    Assert.Equal(1, VoiceRecord.MultiMicPacketId[Wand]);
+                    Assert.True(Sandbox.Until(() => VoiceRecord.MultiMicPacketId[Wand] == 1));
                 }
                 finally
                 {
