@@ -77,7 +77,7 @@ static void logline(const char *fmt, ...)
     fclose(f);
 }
 
-/* Calls back in table order (without the lock held) until the callback returns 0. */
+/* Calls back in table order (without the lock held) until the callback returns 0; returns 0 then. */
 static int enumwin(int (*cb1)(intptr_t, int), int (*cb2)(intptr_t, intptr_t), intptr_t lp)
 {
     lockwin(0);
@@ -85,9 +85,10 @@ static int enumwin(int (*cb1)(intptr_t, int), int (*cb2)(intptr_t, intptr_t), in
     intptr_t *hs = malloc((n + 1) * sizeof *hs);
     for (int i = 0; i < n; i++) hs[i] = W[i].h;
     UNLOCK();
-    for (int i = 0; i < n && (cb1 ? cb1(hs[i], (int)lp) : cb2 ? cb2(hs[i], lp) : 0); i++) {}
+    int i = 0;
+    for (; i < n && (cb1 ? cb1(hs[i], (int)lp) : cb2 ? cb2(hs[i], lp) : 0); i++) {}
     free(hs);
-    return 1;
+    return i == n;
 }
 int EnumWindows(int (*cb)(intptr_t, int), int lp) { return enumwin(cb, NULL, lp); }
 int EnumDesktopWindows(intptr_t desk, int (*cb)(intptr_t, intptr_t), intptr_t lp) { return enumwin(NULL, cb, lp); }

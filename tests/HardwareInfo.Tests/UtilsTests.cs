@@ -195,6 +195,7 @@ namespace HardwareInfo.Tests
             Assert.Equal("{\"Id\":\"a\",\"Count\":2}", json);
             Assert.Equal(2, json.ToObject<SmartPenReceiverLike>().Count);
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", StaticExtensions.CreateMD5("abc"));
+            Assert.NotEqual(StaticExtensions.CreateMD5("你好"), StaticExtensions.CreateMD5("再见"));
         }
 
         private class SmartPenReceiverLike

@@ -74,7 +74,7 @@ namespace Common.Config
 
         public void Set(string key, string value, bool coverSameValue = false)
         {
-            if (!coverSameValue && (Get(key, "false") == value)) return;
+            if (!coverSameValue && (Get(key, null) == value)) return;
             SetSettingValue(key, value);
         }
 

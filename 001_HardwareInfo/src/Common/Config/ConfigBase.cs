@@ -26,7 +26,7 @@ namespace Common.Config
 
         public T GetSettingValue<T>(string key, T defaultValue, Func<string, T, T> convertFunc, string section, string path)
         {
-            var strValue = PrivateProfile.Read(section, key, _settingPath);
+            var strValue = PrivateProfile.Read(section, key, path);
             return string.IsNullOrEmpty(strValue) ? defaultValue : convertFunc(strValue, defaultValue);
         }
 
@@ -90,7 +90,7 @@ namespace Common.Config
 
         public void SetSettingValue<T>(string key, T value, Func<T, string> convertFunc, string section, string path)
         {
-            PrivateProfile.Write(section, key, convertFunc(value), _settingPath);
+            PrivateProfile.Write(section, key, convertFunc(value), path);
         }
 
         public void SetSettingValue(string key, string value, string section, string path)

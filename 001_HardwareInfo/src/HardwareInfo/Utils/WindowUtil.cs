@@ -157,15 +157,13 @@ namespace HardwareInfo.Utils
         public static IntPtr GetTopWindow()
         {
             // EnumWindows walks top-level windows from the top of the z-order down and stops at
-            // the first one for which TopWindow returns false.
-            Win32Wrapper.EnumWindows(TopWindow, 0);
-            return _currentTopWindow;
+            // the first one for which TopWindow returns false; it returns true when none did.
+            return Win32Wrapper.EnumWindows(TopWindow, 0) ? IntPtr.Zero : _currentTopWindow;
         }
 
         /// <summary>
         /// Returns true to keep walking past a window that must be skipped. The handle is stored
-        /// before the checks, so if every window is skipped the result is the last window walked,
-        /// not zero.
+        /// before the checks; if every window is skipped, GetTopWindow returns zero.
         /// </summary>
         private static bool TopWindow(IntPtr hwnd, int lparam)
         {

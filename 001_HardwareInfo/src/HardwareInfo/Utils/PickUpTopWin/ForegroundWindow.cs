@@ -29,10 +29,16 @@ namespace HardwareInfo.Utils.PickUpTopWin
         public static string GetProcessName(IntPtr hWnd)
         {
             GetWindowThreadProcessId(hWnd, out var pid);
-            // GetProcessById throws when the window is gone, which leaves pid 0, or when its
-            // process has exited.
-            var pro = Process.GetProcessById(pid);
-            return pro.ProcessName;
+            // A window that is gone, or whose process has exited, has no name.
+            try
+            {
+                using (var pro = Process.GetProcessById(pid))
+                    return pro.ProcessName;
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
+            {
+                return string.Empty;
+            }
         }
 
         /// <summary>

@@ -196,8 +196,7 @@ namespace HardwareInfo.Utils.PickUpTopWin
 
         public static IntPtr GetTopWindow()
         {
-            Win32Wrapper.EnumWindows(TopWindow, 0);
-            return _currentTopWindow;
+            return Win32Wrapper.EnumWindows(TopWindow, 0) ? IntPtr.Zero : _currentTopWindow;
         }
 
         private static bool TopWindow(IntPtr hwnd, int lparam)
