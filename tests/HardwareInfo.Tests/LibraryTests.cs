@@ -2,12 +2,15 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using MCICSharp;
 using MdaServer;
 using SOLLEVO.MDA.Communication.MdaMessage;
 using SOLLEVO.MDA.Communication.Utils;
+using SOLLEVO.WCF.Network;
 using Xunit;
 using MdaClient = SOLLEVO.MDA.Communication.MdaClient.MdaClient;
 
@@ -96,6 +99,42 @@ namespace HardwareInfo.Tests
                 server = new MdaServerHost();
                 server.Start();
                 Assert.True(Sandbox.Next(states, 10000));
+                Assert.True(client.IsConnected);
+
+                // A state change the service reports after an explicit Stop starts no reconnecting.
+                client.Stop();
+                typeof(MdaClient).GetMethod("ClientServiceOnServerStateChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(client, new object[] { null, ServiceState.Stopped });
+                Assert.False(((System.Timers.Timer)typeof(MdaClient).GetField("_reconnectTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).Enabled);
+            }
+            finally
+            {
+                client.Stop();
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task MdaRequestsMadeTogetherWhileDisconnectedAllGetTheirAnswers()
+        {
+            var server = new MdaServerHost();
+            server.Start();
+            var client = NewMdaClient();
+            try
+            {
+                // Each request connects first when it finds no link; only one may connect, and none
+                // may tear down the link another has opened.
+                var connects = 0;
+                client.ConnectStateChanged += (s, connected) => Interlocked.Increment(ref connects);
+                var go = new ManualResetEventSlim();
+                var requests = Enumerable.Range(0, 4).Select(_ => Task.Factory.StartNew(() =>
+                {
+                    go.Wait();
+                    return new GetWolStateRequest().Request<bool>();
+                }, TaskCreationOptions.LongRunning).Unwrap()).ToArray();
+                go.Set();
+                await Task.WhenAll(requests);
+                Assert.Equal(1, connects);
                 Assert.True(client.IsConnected);
             }
             finally

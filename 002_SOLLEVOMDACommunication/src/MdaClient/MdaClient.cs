@@ -52,6 +52,18 @@ namespace SOLLEVO.MDA.Communication.MdaClient
         private ServiceState _lastServiceState;
 
         /// <summary>
+        /// Set by Stop and cleared by Start, so a state change after an explicit Stop does not
+        /// start reconnecting
+        /// </summary>
+        private bool _isStopped;
+
+        /// <summary>
+        /// Held while a connect is checked again and made, so one caller's Start cannot tear down
+        /// a link another caller has just opened
+        /// </summary>
+        private readonly object _startLock = new object();
+
+        /// <summary>
         /// ClientId can be set only once per process. A second call throws, even with the same id.
         /// </summary>
         public static void Init([NotNull] string clientId)
@@ -116,6 +128,7 @@ namespace SOLLEVO.MDA.Communication.MdaClient
         {
             try
             {
+                _isStopped = false;
                 // Stops any earlier link first, so Start can be called again after a drop.
                 _clientService.Stop(true);
                 RecordCurrentServiceState();
@@ -139,6 +152,7 @@ namespace SOLLEVO.MDA.Communication.MdaClient
 
         public void Stop()
         {
+            _isStopped = true;
             _reconnectTimer.Stop();
             _clientService.Stop(true);
             RecordCurrentServiceState();
@@ -155,7 +169,8 @@ namespace SOLLEVO.MDA.Communication.MdaClient
             // is sent.
             if (!IsConnected)
             {
-                Start();
+                lock (_startLock)
+                    if (!IsConnected) Start();
             }
 
             var messageHeader = new RequestMessageHeader(MdaServerName, 5000);
@@ -195,7 +210,8 @@ namespace SOLLEVO.MDA.Communication.MdaClient
             Console.WriteLine("尝试重新连接 MDA 服务器……");
             InternalLog.Logger.Info("尝试重新连接 MDA 服务器……");
 
-            Start();
+            lock (_startLock)
+                if (!IsConnected) Start();
         }
 
         private void OnNotify(string serverName, string utf8Message)
@@ -223,8 +239,8 @@ namespace SOLLEVO.MDA.Communication.MdaClient
                     InternalLog.Logger.Warn("与 MDA 服务器断开连接……");
                 }
 
-                // 无论是否是被动断开的，只要不连接就启动定时器尝试重连
-                _reconnectTimer.Start();
+                // 无论是否是被动断开的，只要不连接且未被 Stop，就启动定时器尝试重连
+                if (!_isStopped) _reconnectTimer.Start();
             }
         }
     }
