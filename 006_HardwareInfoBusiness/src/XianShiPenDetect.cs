@@ -48,7 +48,7 @@ namespace HardwareInfo.Business
         /// <returns></returns>
         private bool OpenXianShiPen()
         {
-            // The handle is read as an int and 0 is treated as failure.
+            // The handle is read as an int; 0 and -1 are treated as failure.
             if (!TryCreateFile(out int fileHandle))
             {
                 return false;
@@ -99,7 +99,7 @@ namespace HardwareInfo.Business
                 Marshal.SizeOf(myEventHandle), IntPtr.Zero, 0, ref dwBytesReturned, IntPtr.Zero))
             {
                 LogMessage("First DeviceIoControl");
-                // An early return here skips the free below, so the buffer stays allocated.
+                Marshal.FreeHGlobal(addressOfMyEventHandle);
                 return false;
             }
 
@@ -155,8 +155,8 @@ namespace HardwareInfo.Business
                 3, //必须有设备存在
                 0x80, //普通文件属性
                 0);
-            // This check is only for 0; a failure reported as -1 goes on as if the device opened.
-            if (fileHandle == 0)
+            // Failure is reported as -1 (INVALID_HANDLE_VALUE); 0 is not a usable handle either.
+            if (fileHandle == 0 || fileHandle == -1)
             {
                 LogMessage("CreateFile");
                 return false;

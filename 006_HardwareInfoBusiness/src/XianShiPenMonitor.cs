@@ -184,6 +184,7 @@ namespace HardwareInfo.Business
                 if (singleMarkResponse)
                 {
                     Log.Info("冻屏批注正确处理了该请求");
+                    manualResetEvent.Dispose();
                     return true;
                 }
 
@@ -258,6 +259,7 @@ namespace HardwareInfo.Business
                 if (screenMirrorResponse)
                 {
                     Log.Info("传屏批注正确处理了该请求");
+                    manualResetEvent.Dispose();
                     return true;
                 }
 
@@ -332,6 +334,7 @@ namespace HardwareInfo.Business
                 if (multiMarkResponse)
                 {
                     Log.Info("本地多页批注正确处理了该请求");
+                    manualResetEvent.Dispose();
                     return true;
                 }
 

@@ -1,6 +1,7 @@
 /* Stand-in for Speex.dll (wideband 16 kHz codec and voice activity detection) over Debian's
  * libspeex and libspeexdsp. No environment variables. Every call is safe before init or after
- * dispose: the state is (re)created lazily with defaults. */
+ * dispose: the encoder and VAD state are (re)created lazily with defaults; without decoder_init,
+ * decoding gives silence. */
 #include <string.h>
 #include <pthread.h>
 #include <speex/speex.h>
@@ -38,7 +39,7 @@ static void vad_setup(int denoise, int vad, int start, int cont)
     speex_preprocess_ctl(pp, SPEEX_PREPROCESS_SET_PROB_CONTINUE, &cont);
 }
 
-void encoder_init(int quality, int complexity) { LOCKED(enc_setup(quality, complexity); if (!dec) dec_setup()); }
+void encoder_init(int quality, int complexity) { LOCKED(enc_setup(quality, complexity)); }
 void encoder_dispose(void) { LOCKED(enc_free()); }
 void decoder_init(void) { LOCKED(dec_setup()); }
 void decoder_dispose(void) { LOCKED(dec_free()); }
@@ -58,9 +59,11 @@ void decoder_decode(int nbBytes, unsigned char *data, short *output) /* output: 
 {
     int lost = !data || nbBytes <= 0; /* no data: packet loss concealment */
     if (output) LOCKED(
-        if (!dec) dec_setup();
-        if (!lost) speex_bits_read_from(&dbits, (char *)data, nbBytes);
-        speex_decode_int(dec, lost ? NULL : &dbits, output));
+        if (!dec) memset(output, 0, 320 * sizeof *output);
+        else {
+            if (!lost) speex_bits_read_from(&dbits, (char *)data, nbBytes);
+            speex_decode_int(dec, lost ? NULL : &dbits, output);
+        });
 }
 int vad_detect(short *data) /* 320 samples; returns 1 for voice */
 {

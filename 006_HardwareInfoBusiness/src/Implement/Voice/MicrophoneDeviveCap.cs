@@ -44,9 +44,9 @@ namespace HardwareInfo.Business.Implement.Voice
       if (names == null) return;
       for (var i = 0; i < names.Count; i++)
       {
-        // Only devices whose name contains "KMSWand" are kept; Add throws if two devices report
-        // the same name.
-        if (names[i].Contains("KMSWand")) Sp06Index.Add(names[i], i);
+        // Only devices whose name contains "KMSWand" are kept; of two devices reporting the same
+        // name, the later one is kept.
+        if (names[i].Contains("KMSWand")) Sp06Index[names[i]] = i;
       }
     }
 

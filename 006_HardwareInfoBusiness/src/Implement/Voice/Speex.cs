@@ -41,6 +41,7 @@ namespace HardwareInfo.Business.Implement.Voice
     {
       if (quality < 0 || quality > 10) throw new Exception("quality value must be between 0 and 10.");
       encoder_init(quality, complexity);
+      decoder_init();
       // Turns denoise off and VAD on, with start and continue probabilities of 99.
       vad_init(0, 1, 99, 99);
     }

@@ -57,8 +57,9 @@ namespace HardwareInfo.Business.Implement.Voice
         {
           result += jsonResponse.Result[i];
         }
-        // Both still at -1 means the response could not be parsed or held an error.
-        if (jsonResponse.ErrNo <= -1 && jsonResponse.ResNum == -1)
+        // An err_no means the server reported an error; ResNum still at -1 means the response
+        // could not be parsed.
+        if (jsonResponse.ErrNo > -1 || jsonResponse.ResNum == -1)
         {
           Log.Info($"未得到服务器响应结果，错误码为：{jsonResponse.ErrNo}");
           return "ErrorHttp";
