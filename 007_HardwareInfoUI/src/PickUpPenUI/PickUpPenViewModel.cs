@@ -363,9 +363,9 @@ namespace HardwareInfo.UI.PickUpPenUI
                 fanBtns.Add(fanBtn);
             }
 
-            // Integer division. With 3 apps each sector is 30°, and the 6 sectors cover 0° to
-            // 180°: originals on the right quarter, copies on the left, across the top.
-            double rotateAngle = 90 / (congifInfoLength);
+            // With 3 apps each sector is 30°, and the 6 sectors cover 0° to 180°: originals on the
+            // right quarter, copies on the left, across the top.
+            double rotateAngle = 90.0 / (congifInfoLength);
             double radianRotateAngle = Math.PI / 180;
 
             for (int i = 0; i < fanBtns.Count; i++)
@@ -454,10 +454,12 @@ namespace HardwareInfo.UI.PickUpPenUI
             fanBtn.AppKey = appName;
             fanBtn.ClickAction = (position) =>
                 {
+                    // Each click builds its own arguments from the entry's, so they do not pile up.
+                    var clickArgument = argument;
                     if (appName.Equals(MarkAppKey))  //批注，添加位置参数
                     {
                         // Annotation receives the raw position number, not Left/Right.
-                        argument += $" -position {position}";
+                        clickArgument += $" -position {position}";
                     }
                     else
                     {
@@ -465,7 +467,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                         // when the entry has IsNeedPosition. Built-in whiteboard and writing board
                         // never set it.
                         var parameter = position == 1 ? "Left" : "Right";
-                        argument += isNeedArgument ? $" -p {parameter}" : string.Empty;
+                        clickArgument += isNeedArgument ? $" -p {parameter}" : string.Empty;
                     }
                     // Only the three built-in apps are reported.
                     switch (fanBtn.AppKey)
@@ -474,7 +476,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                         case WhiteboardAppKey:{ AppUtility.Report.ReportEvent("click_pendetection_function", "result_pen", "whiteboard"); break; }
                         case WritingAppKey:{ AppUtility.Report.ReportEvent("click_pendetection_function", "result_pen", "writingboard"); break; }
                     }
-                    CommonSetup.TryToOpenProcessByExePath(exePath,argument);
+                    CommonSetup.TryToOpenProcessByExePath(exePath,clickArgument);
                 };
             return fanBtn;
         }

@@ -77,13 +77,13 @@ namespace HardwareInfo.UI.PickUpPenUI
         private void InitTimer()
         {
             _closeTimer.Interval = TimeSpan.FromMilliseconds(5000);
-            // Runs on every Loaded, so each new window adds one more Tick handler to the shared
-            // timer and CloseWindow runs once per handler; after the first run the field is null
-            // and the rest do nothing.
+            // Runs on every Loaded; the handler is static and removed first, so the shared timer
+            // holds it once and keeps no closed window alive.
+            _closeTimer.Tick -= CloseTimerOnTick;
             _closeTimer.Tick += CloseTimerOnTick;
         }
 
-        private void CloseTimerOnTick(object sender, EventArgs e)
+        private static void CloseTimerOnTick(object sender, EventArgs e)
         {
             CloseWindow(WindowCloseWay.Time);
         }
@@ -178,8 +178,10 @@ namespace HardwareInfo.UI.PickUpPenUI
                         Deactivated -= new EventHandler(CloseWindowAnimation_OnDeactivated);
                         fanBtn.ClickAction?.Invoke(position);
                         Report.ReportEvent("hide_pendetection", "path_hide_pen", "function");
-                        // Closes at once, without the close animation and without stopping the
-                        // shared timer.
+                        // Closes at once, without the close animation; the shared timer stops and
+                        // the window is no longer the current one.
+                        _closeTimer.Stop();
+                        _pickUpPenWindow = null;
                         win.Close();
                     };
 

@@ -23,8 +23,9 @@ public partial class PairingWindow
         public PairingWindow()
         {
             InitializeComponent();
-            // This handler is added here and never removed in this class.
+            // Added here and removed when the window closes.
             Sp05Monitor.PairSuccess += DataReceived;
+            Closed += (s, e) => Sp05Monitor.PairSuccess -= DataReceived;
             Loaded += OnLoaded;
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
@@ -114,17 +115,17 @@ public partial class PairingWindow
         }
 
         /// <summary>
-        /// May be raised off the UI thread, so panel changes are queued through the dispatcher. Any
-        /// reply stops the timeout, even one that does not count as success.
+        /// May be raised off the UI thread, so panel changes are queued through the dispatcher. Only
+        /// a reply that counts as success stops the timeout.
         /// </summary>
         public void DataReceived(object sender, byte e)
         {
             Log.Info($"接收到的信息：{e}");
-            _timer?.Stop();
             // Only values above 0x10 count as success; the flag is cleared before the queued
             // update runs so a second reply cannot queue it twice.
             if (_isFirstSuccess && e > 0x10)
             {
+                _timer?.Stop();
                 Application.Current.Dispatcher.BeginInvoke(new Action(FirstSuccessPair));
                 _isFirstSuccess = false;
             }

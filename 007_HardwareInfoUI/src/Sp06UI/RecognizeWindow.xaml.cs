@@ -255,7 +255,9 @@ namespace HardwareInfo.UI.Sp06UI
             {
                 // New text is inserted at the caret, not appended. The user can place the caret in
                 // the middle of the transcript to dictate there.
-                var selectionStart = textBox.SelectionStart;
+                // The caret may stand past the recorded text, in a preview or after a paste that
+                // was not mirrored into it, so it is kept within the recorded text.
+                var selectionStart = Math.Min(textBox.SelectionStart, _recordedText[spName].Length);
                 // A state of 1 means a final result, which is committed. Any other state is a
                 // partial result, shown as a preview without being saved.
                 var recogText = recognizeState == 1
@@ -347,7 +349,7 @@ namespace HardwareInfo.UI.Sp06UI
                 if (textBox == null)
                     continue;
 
-                var selectionStart = textBox.SelectionStart;
+                var selectionStart = Math.Min(textBox.SelectionStart, _recordedText[spName].Length);
                 var recogText = RecognizedText(spName, ref selectionStart);
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
