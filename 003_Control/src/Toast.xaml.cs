@@ -33,21 +33,28 @@ namespace Control
             {
                 _initialized = true;
                 // The window runs on its own STA thread, and ShowDialog keeps that thread's
-                // message loop alive until SwitchOff closes the window.
+                // message loop alive until SwitchOff closes the window. Show waits until the
+                // window exists, so a message right after this one is not dropped.
+                var created = new ManualResetEventSlim();
                 var thread = new Thread(() =>
                                         {
                                             _instance = new Toast();
                                             _instance.AddMessage(message, seconds);
+                                            created.Set();
                                             _instance.ShowDialog();
                                         });
                 thread.SetApartmentState(ApartmentState.STA);
                 // A background thread does not keep the process alive after the application exits.
                 thread.IsBackground = true;
                 thread.Start();
+                created.Wait();
             }
             else
             {
-                _instance?.AddMessage(message, seconds);
+                // The message list and the timer belong to the window's thread, so the change is
+                // queued there.
+                var instance = _instance;
+                instance?.Dispatcher.BeginInvoke(new Action(() => instance.AddMessage(message, seconds)));
             }
         }
 
@@ -56,12 +63,14 @@ namespace Control
         /// </summary>
         public static void Clear()
         {
-            _instance?.ClearMessage();
+            var instance = _instance;
+            instance?.Dispatcher.BeginInvoke(new Action(instance.ClearMessage));
         }
 
         public static void Disable()
         {
-            _instance?.SwitchOff();
+            var instance = _instance;
+            instance?.Dispatcher.BeginInvoke(new Action(instance.SwitchOff));
         }
 
         private Toast()
