@@ -1,4 +1,4 @@
-namespace HardwareInfo.Business.Protocols_
+namespace HardwareInfo.Business.Protocols
 {
     class GetListOperation : OperationBase
     {

@@ -1,7 +1,7 @@
 using HardwareInfo.Utils;
 using System;
 
-namespace HardwareInfo.Business.Protocols_
+namespace HardwareInfo.Business.Protocols
 {
     public abstract class OperationBase
     {

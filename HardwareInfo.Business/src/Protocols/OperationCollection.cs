@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace HardwareInfo.Business.Protocols_
+namespace HardwareInfo.Business.Protocols
 {
     class OperationCollection
     {

@@ -4,7 +4,7 @@ using Cvte.IO;
 using HardwareInfo.Utils;
 using SOLLEVO.WCF.Network;
 
-namespace HardwareInfo.Business.Protocols_
+namespace HardwareInfo.Business.Protocols
 {
     /// <summary>
     /// 接收其他进程的 RequestProtocol 请求并回复 ResponseProtocol；设备变化时向所有客户端发送 NotifyProtocol

@@ -1,7 +1,7 @@
 using HardwareInfo.Api.Interface;
 using System.Windows;
 
-namespace HardwareInfo.Business.Protocols_
+namespace HardwareInfo.Business.Protocols
 {
     class ShowPanelOperation : OperationBase
     {

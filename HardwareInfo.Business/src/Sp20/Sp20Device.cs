@@ -4,7 +4,7 @@ using HID;
 using HardwareInfo.Api;
 using System.Management;
 
-namespace HardwareInfo.Business.Sp20_
+namespace HardwareInfo.Business.Sp20
 {
     public delegate void HidReportReceived(object sender, HidReport e);
 
@@ -101,7 +101,7 @@ namespace HardwareInfo.Business.Sp20_
     }
 }
 
-namespace HardwareInfo.Business.Sp20_
+namespace HardwareInfo.Business.Sp20
 {
     using System.Linq;
     using System.Threading;

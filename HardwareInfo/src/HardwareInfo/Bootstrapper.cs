@@ -6,8 +6,8 @@ using HardwareInfo.Business;
 using HardwareInfo.Business.Implement;
 using HardwareInfo.Business.Implement.Voice;
 using HardwareInfo.Business.Module;
-using HardwareInfo.Business.Protocols_;
-using HardwareInfo.Business.Sp20_;
+using HardwareInfo.Business.Protocols;
+using HardwareInfo.Business.Sp20;
 using HardwareInfo.UI;
 using HardwareInfo.Utils;
 
