@@ -16,7 +16,7 @@ namespace Control
         private static bool _initialized;
         private DispatcherTimer _timer;
         private readonly List<KeyValuePair<string, int>> _messageList = new List<KeyValuePair<string, int>>();
-        private readonly Storyboard _twinkStoryboard;
+        private readonly Storyboard _twinkleStoryboard;
         private readonly Storyboard _hideStoryboard;
         private bool _isSwitchOff;
 
@@ -77,8 +77,8 @@ namespace Control
         {
             InitializeComponent();
             WindowExtensions.SetWindowNoActivate(this);
-            SizeChanged += MainWindow_SizeChanged;
-            _twinkStoryboard = Resources["TwinkleStoryboard"] as Storyboard;
+            SizeChanged += Toast_SizeChanged;
+            _twinkleStoryboard = Resources["TwinkleStoryboard"] as Storyboard;
             _hideStoryboard = Resources["UnloadedStoryboard"] as Storyboard;
         }
 
@@ -131,7 +131,7 @@ namespace Control
                 _messageList.RemoveAt(0);
                 // Stopping the fade-out first keeps it from overriding the fade-in.
                 _hideStoryboard.Stop();
-                _twinkStoryboard.Begin();
+                _twinkleStoryboard.Begin();
             }
             else
             {
@@ -172,7 +172,7 @@ namespace Control
             _messageList.Clear();
         }
 
-        private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void Toast_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // With SizeToContent the size changes on each message, so the window is re-centred.
             // For example, a screen 1920 wide and a window 300 wide give Left = 810.
