@@ -66,68 +66,67 @@ namespace HardwareInfo.Business.Implement.Voice
     private bool SpeexDetect(byte[] data)
     {
       if (IsDisposed) return false;
-      var numArray = new short[320];
-      var num1 = 0;
+      var frame = new short[FrameSize];
+      var voicedFrames = 0;
 
       // Only whole 640-byte frames are checked; trailing bytes are ignored. An input under 640
       // bytes gives 0 frames and returns false.
-      var num2 = data.Length / 640;
-      for (var index = 0; index < num2; index++)
+      var frameCount = data.Length / 640;
+      for (var index = 0; index < frameCount; index++)
       {
-        Buffer.BlockCopy(data, (index * 320) * 2, numArray, 0, numArray.Length * 2);
-        if (vad_detect(numArray))
+        Buffer.BlockCopy(data, index * FrameSize * 2, frame, 0, frame.Length * 2);
+        if (vad_detect(frame))
         {
-          num1++;
+          voicedFrames++;
         }
       }
       // Voice if more than 10% of frames are flagged, e.g. 16000 bytes is 25 frames and needs at
       // least 3.
-      return num1 > num2 * 0.1;
+      return voicedFrames > frameCount * 0.1;
     }
 
     public bool VolumnDetect(byte[] data)
     {
       if (IsDisposed) return false;
-      var numArray = new short[320];
-      var num1 = 0;
+      var frame = new short[FrameSize];
+      var loudFrames = 0;
 
-      var num2 = data.Length / 640;
-      for (var index = 0; index < num2; index++)
+      var frameCount = data.Length / 640;
+      for (var index = 0; index < frameCount; index++)
       {
-        Buffer.BlockCopy(data, (index * 320) * 2, numArray, 0, numArray.Length * 2);
-        var db = numArray[0];
-        for (var i = 0; i < 320; i++)
+        Buffer.BlockCopy(data, index * FrameSize * 2, frame, 0, frame.Length * 2);
+        var peak = frame[0];
+        for (var i = 0; i < FrameSize; i++)
         {
-          db = Math.Max(db, numArray[i]);
+          peak = Math.Max(peak, frame[i]);
         }
         // Maps peak amplitude to a 0..100 style level minus 40, clamped at 0; the frame counts
         // only when the result reaches 10, i.e. a level of 50 or more.
-        var max = Math.Max((int)(25 * Math.Log10(db / (double)0x7FFF) + 100) % 101 - 40, 0);
-        var num = max / 10;
-        if (num > 0)
+        var level = Math.Max((int)(25 * Math.Log10(peak / (double)0x7FFF) + 100) % 101 - 40, 0);
+        if (level / 10 > 0)
         {
-          num1++;
+          loudFrames++;
         }
       }
       // Voice if more than 20% of frames pass, e.g. at least 6 of 25.
-      return num1 > num2 * 0.2;
+      return loudFrames > frameCount * 0.2;
     }
 
     public byte[] Encode(byte[] data)
     {
       if (IsDisposed) return null;
-      var numArray = new short[320];
-      var numArray1 = new byte[106];
+      var frame = new short[FrameSize];
+      var encoded = new byte[MaxBitNum];
       var buffer = new byte[0];
       var index = 0;
       // Each whole 640-byte frame is encoded to at most 106 bytes and appended; a partial trailing
       // frame is dropped.
       while (index < data.Length / 640)
       {
-        Buffer.BlockCopy(data, (index * 320) * 2, numArray, 0, numArray.Length * 2);
-        var size = encoder_encode(numArray, numArray1, 106);
+        Buffer.BlockCopy(data, index * FrameSize * 2, frame, 0, frame.Length * 2);
+        var size = encoder_encode(frame, encoded, MaxBitNum);
         Array.Resize(ref buffer, buffer.Length + size);
-        Array.Copy(numArray1, 0, buffer, buffer.Length - size, size);
+        Array.Copy(encoded, 0, buffer, buffer.Length - size, size);
         index++;
       }
       return buffer;
@@ -137,24 +136,24 @@ namespace HardwareInfo.Business.Implement.Voice
     {
       if (IsDisposed) return null;
       var index = 0;
-      var numArray = new short[320];
+      var frame = new short[FrameSize];
       var buffer = new byte[0];
       // Input is a sequence of records, each a 4-byte little-endian length followed by that many
       // encoded bytes; every record decodes to one 640-byte frame.
       while (index < data.Length)
       {
-        var num = 0;
+        var length = 0;
         index += 4;
         for (var i = 1; i <= 4; i++)
         {
-          num = (num * 256) + data[index - i];
+          length = (length * 256) + data[index - i];
         }
-        var dst = new byte[num];
-        Array.Copy(data, index, dst, 0, dst.Length);
-        index += dst.Length;
-        decoder_decode(num, dst, numArray);
+        var encoded = new byte[length];
+        Array.Copy(data, index, encoded, 0, encoded.Length);
+        index += encoded.Length;
+        decoder_decode(length, encoded, frame);
         Array.Resize(ref buffer, buffer.Length + 640);
-        Buffer.BlockCopy(numArray, 0, buffer, buffer.Length - 640, 640);
+        Buffer.BlockCopy(frame, 0, buffer, buffer.Length - 640, 640);
       }
       return buffer;
     }
