@@ -28,23 +28,23 @@ namespace HardwareInfo.Business.Implement.Voice
       {
         // Any parse failure is swallowed, leaving ErrNo and ResNum at -1, which the caller treats
         // as an error.
-        var obj = (JObject)JsonConvert.DeserializeObject(html);
-        PackageId = (int)obj["packet_id"];
+        var json = (JObject)JsonConvert.DeserializeObject(html);
+        PackageId = (int)json["packet_id"];
 
         // A present err_no means failure and no results are read.
-        if (obj.TryGetValue("err_no", out var token))
+        if (json.TryGetValue("err_no", out var token))
         {
           ErrNo = (int)token;
         }
         else
         {
-          ResNum = (int)obj["res_no"];
-          var arr = (JArray)obj["result"];
+          ResNum = (int)json["res_no"];
+          var results = (JArray)json["result"];
           for (var i = 0; i < ResNum; i++)
           {
             // Each array entry i is keyed "result_" plus its index, e.g. the entry at 0 holds
             // "result_0".
-            Result.Add(arr[i]["result_" + i].ToString());
+            Result.Add(results[i]["result_" + i].ToString());
           }
         }
       }
