@@ -132,12 +132,12 @@ namespace HardwareInfo.Business.Implement.Voice
         // Audio is buffered until at least 16000 bytes, which is 0.5 s of 16 kHz 16-bit mono,
         // before any chunk is sent.
         if (micData.Data.Count < 16000) return;
-        var res = micData.Data.ToArray();
+        var audio = micData.Data.ToArray();
         micData.Data.Clear();
         var userId = micData.UserId;
         var timeStamp = micData.TimeStamp;
         // The VAD choice depends on how many microphones are active.
-        if (!_speex.VadDetect(res, _multiMicData.Count))
+        if (!_speex.VadDetect(audio, _multiMicData.Count))
         {
           // Silence after silence is dropped; only the first silent chunk after speech is sent.
           if (micData.IsNoVoice)
@@ -158,12 +158,12 @@ namespace HardwareInfo.Business.Implement.Voice
           micData.IsNoVoice = false;
         }
 
-        res = _speex.Encode(res);
+        audio = _speex.Encode(audio);
         // The post runs in the background, so results from different chunks can arrive out of
         // order.
         Task.Run(async () =>
         {
-          var text = await _voiceNetService.HttpPostWebService(res, recorddata.PacketId, userId, timeStamp);
+          var text = await _voiceNetService.HttpPostWebService(audio, recorddata.PacketId, userId, timeStamp);
           // Flag 1 means this was the final chunk of an utterance.
           OnRecognizedDelegate(text, recorddata.PacketId < 0 ? 1 : 0, recorddata.DeviceName);
         });
@@ -186,13 +186,13 @@ namespace HardwareInfo.Business.Implement.Voice
 
     public event EventHandler<Tuple<string, int, string>> OnRecognized;
 
-    private void OnRecognizedDelegate(string text, int flag, string spName)
+    private void OnRecognizedDelegate(string text, int finalChunk, string spName)
     {
 
       // Results are only raised while the F24 hotkey has enabled recognition; errors and empty
       // text are dropped.
       if (!IsEnable || text.Equals("ErrorHttp") || string.IsNullOrEmpty(text)) return;
-      CatchExceptionAction(() => OnRecognized?.Invoke(this, new Tuple<string, int, string>(text, flag, spName)));
+      CatchExceptionAction(() => OnRecognized?.Invoke(this, new Tuple<string, int, string>(text, finalChunk, spName)));
     }
 
     private void NetService_ServerLost(object sender, EventArgs e)
