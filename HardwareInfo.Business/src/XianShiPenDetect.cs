@@ -69,11 +69,9 @@ namespace HardwareInfo.Business
                 }
 
                 //通过 usb hid 句柄和产生的事件提示连接IO.当且仅当当前句柄对应的线程退出的时候，句柄才会关闭
-                bool isConnectIo = TryToConnectIoControl(fileHandle, eventHandle, ioctlReadFile);
-
                 // Reached only after the read loop ends; returning true stops the retry loop even
                 // if the device dropped out.
-                return isConnectIo;
+                return TryToConnectIoControl(fileHandle, eventHandle, ioctlReadFile);
             }
             finally
             {
@@ -111,14 +109,14 @@ namespace HardwareInfo.Business
                 // Device type 0x22, function 0x800: the request that fetches one key record into a
                 // CallbackInfo buffer.
                 int ioctlGetData = Win32Methods.CTL_CODE(0x22, 0x800, 0, 0);
-                IntPtr empty = Marshal.AllocHGlobal(Marshal.SizeOf(myEventHandle));
-                Marshal.WriteIntPtr(empty, myEventHandle);
+                IntPtr eventHandleBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(myEventHandle));
+                Marshal.WriteIntPtr(eventHandleBuffer, myEventHandle);
                 CallbackInfo callbackInfo = new CallbackInfo();
                 //开辟内存获取参数信息
                 IntPtr callbackInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CallbackInfo)));
                 bool dataResult = Win32Methods.DeviceIoControl(fileHandle, ioctlGetData, IntPtr.Zero, 0, callbackInfoPtr,
                     Marshal.SizeOf(callbackInfo), ref dwBytesReturned, IntPtr.Zero);
-                Marshal.FreeHGlobal(empty);
+                Marshal.FreeHGlobal(eventHandleBuffer);
                 if (dataResult)
                 {
                     CallbackInfo callback =
@@ -147,7 +145,6 @@ namespace HardwareInfo.Business
         /// <returns></returns>
         private bool TryCreateFile(out int fileHandle)
         {
-            fileHandle = 0;
             fileHandle = Win32Methods.CreateFile(HidName,
                 unchecked((int) 0xC0000000), //可读写
                 0, //不共享
