@@ -58,7 +58,7 @@ namespace HardwareInfo.Business
                 string? processName = ForegroundWindow.GetProcessName(hwnd);
                 Log.Info($"当前置顶窗口为：{processName}, 句柄为：{hwnd}");
                 // An exact, case-sensitive match; a null or empty name goes to Mark.
-                if (processName == "WhiteBoard")
+                if (processName == WhiteboardProcessor.WhiteboardName)
                 {
                     WhiteboardProcessor.SendMessageToWhiteBoard("r");
                 }

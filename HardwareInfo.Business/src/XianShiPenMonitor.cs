@@ -112,7 +112,7 @@ namespace HardwareInfo.Business
                 // No name, or a window other than ScreenMirror, MultipleMark or WhiteBoard, opens
                 // single-page mark without waiting for a reply.
                 if (string.IsNullOrEmpty(processName) || !ScreenMirrorName.Equals(processName) &&
-                    !MultipleMarkName.Equals(processName) && !"WhiteBoard".Equals(processName))
+                    !MultipleMarkName.Equals(processName) && !WhiteboardProcessor.WhiteboardName.Equals(processName))
                 {
                     SendMsgToSingleMark(action, false);
                     return;
