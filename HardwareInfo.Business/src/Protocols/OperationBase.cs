@@ -5,7 +5,7 @@ namespace HardwareInfo.Business.Protocols
 {
     public abstract class OperationBase
     {
-        public abstract (string, string) InterExecute(string method, string Content);
+        public abstract (string, string) InterExecute(string method, string content);
         /// <summary>
         /// Throws if the request or its method name is missing; otherwise always reports code 200.
         /// </summary>
