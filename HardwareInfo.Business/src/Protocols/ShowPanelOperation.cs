@@ -16,16 +16,14 @@ namespace HardwareInfo.Business.Protocols
                     // through the dispatcher and waits for it.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var factory = Cvte.Composition.Container.Current.Get<IUIProvider>();
-                        factory.ShowRepair();
+                        Cvte.Composition.Container.Current.Get<IUIProvider>().ShowRepair();
                     });
                     break;
                 case "VID_0610&PID_1000":
                     Cvte.IO.Log.Info("外部请求弹出SP06说明书");
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var factory = Cvte.Composition.Container.Current.Get<IUIProvider>();
-                        factory.ShowHint(true);
+                        Cvte.Composition.Container.Current.Get<IUIProvider>().ShowHint(true);
                     });
                     break;
                 case "VID_1FF7&PID_0F43":
@@ -33,8 +31,7 @@ namespace HardwareInfo.Business.Protocols
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         Cvte.IO.Log.Info($"[InterExecute]里的Dispatcher.Invoke，即将调用ShowSp20_InstructionWindow");
-                        var factory = Cvte.Composition.Container.Current.Get<IUIProvider>();
-                        factory.ShowSp20_InstructionWindow(false);
+                        Cvte.Composition.Container.Current.Get<IUIProvider>().ShowSp20_InstructionWindow(false);
                         Cvte.IO.Log.Info($"[InterExecute]里的Dispatcher.Invoke，ShowSp20_InstructionWindow调用结束");
                     });
                     break;
