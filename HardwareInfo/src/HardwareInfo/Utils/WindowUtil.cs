@@ -242,7 +242,7 @@ namespace HardwareInfo.Utils
         {
             // The return value of GetWindowRect is not checked; on failure the rectangle stays all
             // zeros, so IsAvailableSize rejects the window for its zero width.
-            RECT actualRect = new RECT(); ;
+            RECT actualRect = new RECT();
             GetWindowRect(hwnd, out actualRect);
 
             double width = actualRect.right - actualRect.left;
@@ -465,14 +465,14 @@ namespace HardwareInfo.Utils
         /// <param name="hWnd"></param>
         public static void BringWindowToTop(IntPtr hWnd)
         {
-            if (hWnd == (IntPtr)0)
+            if (hWnd == IntPtr.Zero)
             {
                 return;
             }
             // Flags 43 are SWP_NOSIZE, SWP_NOMOVE, SWP_NOACTIVATE and SWP_FRAMECHANGED
             // (1|2|16|32), with insert-after 0 meaning HWND_TOP: the window moves to the top of
             // the z-order without moving, resizing or taking focus.
-            Win32Wrapper.SetWindowPos(hWnd, (IntPtr)0, 0, 0, 0, 0, 43u);
+            Win32Wrapper.SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, 43u);
         }
 
         private static void Execute(string processName, Action<IntPtr> action)
@@ -543,9 +543,9 @@ namespace HardwareInfo.Utils
             var handle = GetHandle(window);
 
             var exStyle = Win32Wrapper.GetWindowLong(handle, GWL_EXSTYLE);
-            // 0x80 is WS_EX_TOOLWINDOW, which keeps the window out of Alt+Tab and task view in
+            // WS_EX_TOOLWINDOW keeps the window out of Alt+Tab and task view in
             // addition to the taskbar.
-            exStyle |= 0x00000080;
+            exStyle |= Win32Wrapper.WS_EX_TOOLWINDOW;
             Win32Wrapper.SetWindowLong(handle, GWL_EXSTYLE, exStyle);
         }
 
