@@ -469,9 +469,9 @@ namespace HardwareInfo.Utils
             {
                 return;
             }
-            // Flags 43 are SWP_NOSIZE, SWP_NOMOVE, SWP_NOACTIVATE and SWP_FRAMECHANGED
-            // (1|2|16|32), with insert-after 0 meaning HWND_TOP: the window moves to the top of
-            // the z-order without moving, resizing or taking focus.
+            // Flags 43 are SWP_NOSIZE, SWP_NOMOVE, SWP_NOREDRAW and SWP_FRAMECHANGED
+            // (1|2|8|32), with insert-after 0 meaning HWND_TOP: the window moves to the top of
+            // the z-order without moving or resizing.
             Win32Wrapper.SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, 43u);
         }
 
