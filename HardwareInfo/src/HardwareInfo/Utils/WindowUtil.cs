@@ -314,8 +314,7 @@ namespace HardwareInfo.Utils
         public static bool IsIgnoreSystemWindow(IntPtr hwnd)
         {
             var className = GetWindowClass(hwnd);
-            var contains = IgnoredSystemWindowClasses.Contains(className);
-            return contains;
+            return IgnoredSystemWindowClasses.Contains(className);
         }
 
         public static bool IsIgnoreTitleWindow(IntPtr hwnd)
@@ -326,15 +325,13 @@ namespace HardwareInfo.Utils
             StringBuilder sb = new StringBuilder(GetWindowTextLength(hwnd) * 2);
             GetWindowText(hwnd, sb, sb.Capacity);
             var title = sb.ToString();
-            var contains = IgnoreWindowTitles.Contains(title);
-            return contains;
+            return IgnoreWindowTitles.Contains(title);
         }
 
         public static bool IsSystemBackgroundWindow(IntPtr hwnd)
         {
             var className = GetWindowClass(hwnd);
-            var contains = SystemBackgroundWindowClasses.Contains(className);
-            return contains;
+            return SystemBackgroundWindowClasses.Contains(className);
         }
 
         /// <summary>
@@ -517,7 +514,6 @@ namespace HardwareInfo.Utils
 
         private static IntPtr GetHandle(this Window window)
         {
-            var interopHelper = new WindowInteropHelper(window);
             if (PresentationSource.FromVisual(window) is HwndSource interopSource)
             {
                 return interopSource.Handle;
