@@ -96,12 +96,12 @@ namespace HardwareInfo.Utils
         {
             // Only the value names under the key are used as window names; the value data is
             // ignored. A missing key gives null and the defaults are kept.
-            var otherApplication = RegistryHelper.GetAllRegistryList(registryPath);
-            if (otherApplication != null && otherApplication.Any())
+            var registryNames = RegistryHelper.GetAllRegistryList(registryPath);
+            if (registryNames != null && registryNames.Any())
             {
                 // Except also drops duplicates among the registry names, so each extra name is
                 // added once. Defaults {A,B} plus registry {B,C,C} give {A,B,C}.
-                var filterAppCheckList = otherApplication.Except(defaultWindow);
+                var filterAppCheckList = registryNames.Except(defaultWindow);
                 var res = defaultWindow.ToList();
                 foreach (var item in filterAppCheckList)
                 {

@@ -156,13 +156,13 @@ namespace HardwareInfo.Utils.PickUpTopWin
             var registrylists = RegistryHelper.GetAllRegistryList(registryPath);
             if (registrylists != null && registrylists.Length > 0)
             {
-                var intersection = registrylists.Except(defaultWindow);
-                var hashsetOfSecond = new List<string>(defaultWindow);
-                foreach (var x in intersection)
+                var extraNames = registrylists.Except(defaultWindow);
+                var windows = new List<string>(defaultWindow);
+                foreach (var x in extraNames)
                 {
-                    hashsetOfSecond.Add(x);
+                    windows.Add(x);
                 }
-                defaultWindow = hashsetOfSecond.ToArray();
+                defaultWindow = windows.ToArray();
             }
             return defaultWindow;
         }
