@@ -188,8 +188,7 @@ namespace HardwareInfo.Utils.PickUpTopWin
                 {
                     continue;
                 }
-                var upperWindow = checkedWindow;
-                return upperWindow;
+                return checkedWindow;
             }
             return checkedWindow;
         }
@@ -435,7 +434,7 @@ namespace HardwareInfo.Utils.PickUpTopWin
                 return;
             }
             //激活窗口
-            Win32Wrapper.SetWindowPos(hWnd, new IntPtr(0), 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOREDRAW | SWP_FRAMECHANGED);
+            Win32Wrapper.SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOREDRAW | SWP_FRAMECHANGED);
         }
 
         // "Enum" all desktop windows to find our process window.
