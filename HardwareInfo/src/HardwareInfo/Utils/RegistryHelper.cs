@@ -116,15 +116,15 @@ namespace HardwareInfo.Utils
         {
             try
             {
-                using (var otherApp = LocalMachineBaseRegistryKey.OpenSubKey(path))
+                using (var key = LocalMachineBaseRegistryKey.OpenSubKey(path))
                 {
-                    if (otherApp == null)
+                    if (key == null)
                     {
                         Cvte.IO.Log.Info($"注册表内 {path} 目录为空");
                         return null;
                     }
 
-                    return otherApp.GetValueNames();
+                    return key.GetValueNames();
                 }
             }
             catch (Exception e)
