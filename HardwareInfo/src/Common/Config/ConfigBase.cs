@@ -33,7 +33,7 @@ namespace Common.Config
         public string GetSettingValue(string key, string defaultValue, string section, string path)
         {
             return GetSettingValue(key, defaultValue,
-                (valutToConvert, defaultValueToConvert) => (string.IsNullOrEmpty(valutToConvert) ? defaultValueToConvert : valutToConvert), section, path);
+                (valueToConvert, defaultValueToConvert) => (string.IsNullOrEmpty(valueToConvert) ? defaultValueToConvert : valueToConvert), section, path);
         }
 
         public string GetSettingValue(string key, string defaultValue, string section)
@@ -49,10 +49,10 @@ namespace Common.Config
         public int GetSettingValue(string key, int defaultValue, string section, string path)
         {
             return GetSettingValue(key, defaultValue,
-                (valutToConvert, defaultValueToConvert) =>
+                (valueToConvert, defaultValueToConvert) =>
                 {
                     int value;
-                    return int.TryParse(valutToConvert, out value) ? value : defaultValueToConvert;
+                    return int.TryParse(valueToConvert, out value) ? value : defaultValueToConvert;
                 }, section, path);
         }
 
@@ -69,10 +69,10 @@ namespace Common.Config
         public bool GetSettingValue(string key, bool defaultValue, string section, string path)
         {
             return GetSettingValue(key, defaultValue,
-                (valutToConvert, defaultValueToConvert) =>
+                (valueToConvert, defaultValueToConvert) =>
                 {
                     int value;
-                    return int.TryParse(valutToConvert, out value) ? (1 == value) : defaultValueToConvert;
+                    return int.TryParse(valueToConvert, out value) ? (1 == value) : defaultValueToConvert;
                 }, section, path);
         }
 
@@ -96,7 +96,7 @@ namespace Common.Config
         public void SetSettingValue(string key, string value, string section, string path)
         {
             SetSettingValue(key, value,
-                (valutToConvert) => valutToConvert, section, path);
+                (valueToConvert) => valueToConvert, section, path);
         }
 
         public void SetSettingValue(string key, string value, string section)
@@ -112,7 +112,7 @@ namespace Common.Config
         public void SetSettingValue(string key, int value, string section, string path)
         {
             SetSettingValue(key, value,
-                (valutToConvert) => valutToConvert.ToString(CultureInfo.InvariantCulture), section, path);
+                (valueToConvert) => valueToConvert.ToString(CultureInfo.InvariantCulture), section, path);
         }
 
         public void SetSettingValue(string key, int value, string section)
@@ -128,7 +128,7 @@ namespace Common.Config
         public void SetSettingValue(string key, bool value, string section, string path)
         {
             SetSettingValue(key, value,
-                (valutToConvert) => valutToConvert ? "1" : "0", section, path);
+                (valueToConvert) => valueToConvert ? "1" : "0", section, path);
         }
 
         public void SetSettingValue(string key, bool value, string section)
