@@ -99,7 +99,7 @@ namespace HardwareInfo.UI.PickUpPenUI
             {
                 string state = (string)parser.GetInner("-screenmirror").Take();
                 Log.Info("HardwareInfo收到启动命令参数：" + state);
-                _isScreenMirrorOpen = state.Equals("writing") ? true: false;
+                _isScreenMirrorOpen = state.Equals("writing");
 
                 if (state == "writing" || state == "unwriting") // ScreenMirror发来状态同步消息。
                 {
