@@ -260,22 +260,22 @@ namespace HardwareInfo.UI.PickUpPenUI
         {
             // The order here (annotation, writing board, whiteboard) becomes the button order when
             // there is no config.
-            List<string> fanBtnList = new List<string>();
+            List<string> appKeys = new List<string>();
 
             if (RegistryHelper.CheckKeyIsExist(MarkAppKey, AppManager))
             {
-                fanBtnList.Add(MarkAppKey);
+                appKeys.Add(MarkAppKey);
             }
             if (RegistryHelper.CheckKeyIsExist(WritingAppKey, AppManager))
             {
-                fanBtnList.Add(WritingAppKey);
+                appKeys.Add(WritingAppKey);
             }
             if (RegistryHelper.CheckKeyIsExist(WhiteboardAppKey, AppManager))
             {
-                fanBtnList.Add(WhiteboardAppKey);
+                appKeys.Add(WhiteboardAppKey);
             }
 
-            return fanBtnList;
+            return appKeys;
         }
 
         #region ---字段---
@@ -330,16 +330,14 @@ namespace HardwareInfo.UI.PickUpPenUI
             {
                 foreach (var pickupInfo in pickupConfigInfos)
                 {
-                    FanBtn fanBtn = InitFanBtnInfo(pickupInfo.AppKey, pickupInfo);
-                    fanBtnList.Add(fanBtn);
+                    fanBtnList.Add(InitFanBtnInfo(pickupInfo.AppKey, pickupInfo));
                 }
             }
             else
             {
-                foreach (var fanBtn in CheckAppInstall())
+                foreach (var appKey in CheckAppInstall())
                 {
-                    FanBtn fanBtnMark = InitFanBtnInfo(fanBtn, null);
-                    fanBtnList.Add(fanBtnMark);
+                    fanBtnList.Add(InitFanBtnInfo(appKey, null));
                 }
             }
             InitFanBtn(fanBtnList);
@@ -347,11 +345,11 @@ namespace HardwareInfo.UI.PickUpPenUI
 
         private void InitFanBtn(List<FanBtn> fanBtns)
         {
-            int congifInfoLength = fanBtns.Count;
+            int appCount = fanBtns.Count;
             // Appends copies in reverse, so n buttons become 2n mirrored around the middle: A,B,C
             // becomes A,B,C,C,B,A. The list must not be empty, since 90 / 0 throws
             // DivideByZeroException.
-            for (int i = congifInfoLength - 1; i >= 0; i--)
+            for (int i = appCount - 1; i >= 0; i--)
             {
                 FanBtn fanBtn = new FanBtn
                 {
@@ -365,32 +363,32 @@ namespace HardwareInfo.UI.PickUpPenUI
 
             // With 3 apps each sector is 30°, and the 6 sectors cover 0° to 180°: originals on the
             // right quarter, copies on the left, across the top.
-            double rotateAngle = 90.0 / (congifInfoLength);
-            double radianRotateAngle = Math.PI / 180;
+            double rotateAngle = 90.0 / appCount;
+            double radianOfAngle = Math.PI / 180;
 
             for (int i = 0; i < fanBtns.Count; i++)
             {
                 FanBtn fanBtn = fanBtns[i];
                 //计算按钮的中心位置，中心位置的y轴位置从上往下依次增加
                 //按钮的位置，是圆心坐标加上半径*该位置的角度的cos值；图标的位置，即圆心坐标-半径*角度的切值,减去相应的量是为了把按钮图盘的中心定在一个点
-                if (i < congifInfoLength)
+                if (i < appCount)
                 {
                     // Icons sit at the middle angle of their sector. Example for 3 apps, button 0
                     // at 15°: X = 248 + 211·cos15° − 35 ≈ 417, Y = 248 − 211·sin15° − 15 ≈ 178.
-                    fanBtn.IconX = BigCircularRadius + IconRadius * Math.Cos(rotateAngle * (i + 0.5) * radianRotateAngle) - 35;
-                    fanBtn.IconY = BigCircularRadius - IconRadius * Math.Sin(rotateAngle * (i + 0.5) * radianRotateAngle) - 15;
+                    fanBtn.IconX = BigCircularRadius + IconRadius * Math.Cos(rotateAngle * (i + 0.5) * radianOfAngle) - 35;
+                    fanBtn.IconY = BigCircularRadius - IconRadius * Math.Sin(rotateAngle * (i + 0.5) * radianOfAngle) - 15;
                 }
                 else
                 {
-                    fanBtn.IconX = BigCircularRadius + IconRadius * Math.Cos(rotateAngle * (i + 0.5) * radianRotateAngle) - 10;
-                    fanBtn.IconY = BigCircularRadius - IconRadius * Math.Sin(rotateAngle * (i + 0.5) * radianRotateAngle) - 15;
+                    fanBtn.IconX = BigCircularRadius + IconRadius * Math.Cos(rotateAngle * (i + 0.5) * radianOfAngle) - 10;
+                    fanBtn.IconY = BigCircularRadius - IconRadius * Math.Sin(rotateAngle * (i + 0.5) * radianOfAngle) - 15;
                 }
                 fanBtn.PathData = CreateFanBtnPathData(rotateAngle, rotateAngle * (i + 1));
                 FanBtnList.Add(fanBtn);
             }
         }
 
-        private FanBtn InitFanBtnInfo(string appName, PickupInfo pickupInfo)
+        private FanBtn InitFanBtnInfo(string appKey, PickupInfo pickupInfo)
         {
             FanBtn fanBtn = new FanBtn();
             string argument = string.Empty;
@@ -399,7 +397,7 @@ namespace HardwareInfo.UI.PickUpPenUI
             bool isNeedArgument = false;
             // A config entry whose AppKey is one of the three built-in keys gets the built-in
             // text, icon and registry path. Its own config values are ignored.
-            switch (appName)
+            switch (appKey)
             {
                 case MarkAppKey:
                     {
@@ -407,7 +405,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                         fanBtn.IconImg = ResourceHelper.GetResourceByKey<DrawingImage>("Icon.MarkIcon");
                         // Passes this program's executable path to annotation.
                         argument = $"-pen r -pickup y -path \"{System.Windows.Forms.Application.ExecutablePath}\"";
-                        path = RegistryHelper.HklmRead(appName, AppManager);
+                        path = RegistryHelper.HklmRead(appKey, AppManager);
                         exePath = RegistryHelper.GetActualExePath(path);
                         break;
                     }
@@ -416,7 +414,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                         fanBtn.Description = Lang.Get("whiteBoard");
                         fanBtn.IconImg = ResourceHelper.GetResourceByKey<DrawingImage>("Icon.WhiteboardIcon");
                         argument = string.Empty;
-                        path = RegistryHelper.HklmRead(appName, AppManager);
+                        path = RegistryHelper.HklmRead(appKey, AppManager);
                         exePath = RegistryHelper.GetActualExePath(path);
                         break;
                     }
@@ -425,7 +423,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                         fanBtn.Description = Lang.Get("small.blackboard");
                         fanBtn.IconImg = ResourceHelper.GetResourceByKey<DrawingImage>("Icon.SmallBlackboardIcon");
                         argument = "-expand";
-                        path = RegistryHelper.HklmRead(appName, AppManager);
+                        path = RegistryHelper.HklmRead(appKey, AppManager);
                         exePath = RegistryHelper.GetActualExePath(path);
                         break;
                     }
@@ -451,12 +449,12 @@ namespace HardwareInfo.UI.PickUpPenUI
                         break;
                     }
             }
-            fanBtn.AppKey = appName;
+            fanBtn.AppKey = appKey;
             fanBtn.ClickAction = (position) =>
                 {
                     // Each click builds its own arguments from the entry's, so they do not pile up.
                     var clickArgument = argument;
-                    if (appName.Equals(MarkAppKey))  //批注，添加位置参数
+                    if (appKey.Equals(MarkAppKey))  //批注，添加位置参数
                     {
                         // Annotation receives the raw position number, not Left/Right.
                         clickArgument += $" -position {position}";
