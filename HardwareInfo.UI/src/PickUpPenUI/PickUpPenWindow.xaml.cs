@@ -188,7 +188,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                 btn.Tag = fanBtn;
                 icon.Tag = fanBtn;
                 win.PickUpPenCanvas.Children.Add(btn);
-                win.IconCavas.Children.Add(icon);
+                win.IconCanvas.Children.Add(icon);
             }
         }
 
