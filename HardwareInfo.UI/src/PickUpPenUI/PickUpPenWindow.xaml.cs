@@ -175,7 +175,7 @@ namespace HardwareInfo.UI.PickUpPenUI
                 btn.Click += (s, e) =>
                     {
                         //防止点击多个菜单时此方法执行2次，导致报行为BUG
-                        Deactivated -= new EventHandler(CloseWindowAnimation_OnDeactivated);
+                        Deactivated -= CloseWindowAnimation_OnDeactivated;
                         fanBtn.ClickAction?.Invoke(position);
                         Report.ReportEvent("hide_pendetection", "path_hide_pen", "function");
                         // Closes at once, without the close animation; the shared timer stops and
@@ -205,14 +205,12 @@ namespace HardwareInfo.UI.PickUpPenUI
             if (position == 1)
             {
                 win.Left = -_pickUpPenWindowVM.BigCircularRadius;
-                var lefMenuStyle = (Style)win.FindResource("LeftMenu");
-                win.ParentsCanvas.Style = lefMenuStyle;
+                win.ParentsCanvas.Style = (Style)win.FindResource("LeftMenu");
             }
             else
             {
                 win.Left = SystemParameters.PrimaryScreenWidth - _pickUpPenWindowVM.BigCircularRadius;
-                var rightMenuStyle = (Style)win.FindResource("RightMenu");
-                win.ParentsCanvas.Style = rightMenuStyle;
+                win.ParentsCanvas.Style = (Style)win.FindResource("RightMenu");
             }
         }
 
