@@ -556,13 +556,13 @@ namespace HardwareInfo.UI.Sp06UI
 
         #endregion
 
-        private T FindVisualParent<T>(DependencyObject obj) where T : DependencyObject
+        private T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
         {
             // Any failure while walking the tree is treated as "not found", and the method returns
             // null.
             try
             {
-                var parent = VisualTreeHelper.GetParent(obj);
+                var parent = VisualTreeHelper.GetParent(child);
                 var result = parent as T;
                 if (result != null)
                     return result;
