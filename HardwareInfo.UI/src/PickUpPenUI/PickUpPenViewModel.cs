@@ -347,8 +347,7 @@ namespace HardwareInfo.UI.PickUpPenUI
         {
             int appCount = fanBtns.Count;
             // Appends copies in reverse, so n buttons become 2n mirrored around the middle: A,B,C
-            // becomes A,B,C,C,B,A. The list must not be empty, since 90 / 0 throws
-            // DivideByZeroException.
+            // becomes A,B,C,C,B,A.
             for (int i = appCount - 1; i >= 0; i--)
             {
                 FanBtn fanBtn = new FanBtn
