@@ -232,8 +232,8 @@ namespace HardwareInfo.Utils
 
         private static bool IsIgnoreProcessName(IntPtr hwnd)
         {
-            // Process.GetProcessById throws if the owning process has exited since the window was
-            // seen, and that exception is not caught here.
+            // A window whose process has exited since it was seen gives an empty name, which is
+            // not listed.
             var processName = ForegroundWindow.GetProcessName(hwnd);
             return IgnoredProcessNames.Contains(processName);
         }
