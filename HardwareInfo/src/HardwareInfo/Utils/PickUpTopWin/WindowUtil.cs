@@ -303,8 +303,7 @@ namespace HardwareInfo.Utils.PickUpTopWin
 
         public static bool IsIgnoreTitleWindow(IntPtr hwnd)
         {
-            var length = GetWindowTextLength(hwnd) * 2;
-            var sb = new StringBuilder(length);
+            var sb = new StringBuilder(GetWindowTextLength(hwnd) * 2);
             GetWindowText(hwnd, sb, sb.Capacity);
             string strTitle = sb.ToString();
             IgnoreWindowTitles = WindowTitleFilter(IgnoreWindowTitles);
