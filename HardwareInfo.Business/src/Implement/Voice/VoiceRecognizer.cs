@@ -31,8 +31,8 @@ namespace HardwareInfo.Business.Implement.Voice
       VoiceRecord.Init();
       VoiceRecord.RecordStart += RecordData_RecordStart;
       _voiceNetService.ServerLost += NetService_ServerLost;
-      SpHook.GlobalHook.KeyDown += M_GlobalHook_KeyDown;
-      SpHook.GlobalHook.KeyUp += M_GlobalHook_KeyUp;
+      SpHook.GlobalHook.KeyDown += GlobalHook_KeyDown;
+      SpHook.GlobalHook.KeyUp += GlobalHook_KeyUp;
       _eventAggregator = Cvte.Composition.Container.Current.Get<Cvte.EventAggregator>();
     }
 
@@ -228,7 +228,7 @@ namespace HardwareInfo.Business.Implement.Voice
       VoiceRecord.StartRecord(_allDeviceIndex[spName]);
     }
 
-    private void M_GlobalHook_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+    private void GlobalHook_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
     {
       if (!e.Control && e.KeyCode == System.Windows.Forms.Keys.F24)
       {
@@ -241,7 +241,7 @@ namespace HardwareInfo.Business.Implement.Voice
       }
     }
 
-    private void M_GlobalHook_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
+    private void GlobalHook_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
     {
       if (!e.Control && e.KeyCode == System.Windows.Forms.Keys.F24)
       {
